@@ -138,7 +138,7 @@ namespace SpaceAdventure
                         Main.screenSize.Width -= 1;
                     if (currentState == CurrentState.Config && layer == 1 && pos[0].Y == 3)
                     {
-                        if (Main.currentDifficulty == Main.CurrentDifficulty.Cadet && timer == 0)
+                        if (Main.currentDifficulty == Main.CurrentDifficulty.Rookie && timer == 0)
                         {
                             Main.currentDifficulty = Main.CurrentDifficulty.Lancer;
                             Main.difficulty = 1.0f;
@@ -192,7 +192,7 @@ namespace SpaceAdventure
                         Main.screenSize.Width += 1;
                     if (currentState == CurrentState.Config && layer == 1 && pos[0].Y == 3)
                     {
-                        if (Main.currentDifficulty == Main.CurrentDifficulty.Cadet && timer == 0)
+                        if (Main.currentDifficulty == Main.CurrentDifficulty.Rookie && timer == 0)
                         {
                             Main.currentDifficulty = Main.CurrentDifficulty.Pilot;
                             Main.difficulty = 2.0f;
@@ -482,6 +482,7 @@ namespace SpaceAdventure
                     if (currentState == CurrentState.Support && layer == 1 && timer == 0 && system.credits >= abilities[(int)pos[0].Y].cost)
                     {
                         abilities[(int)pos[0].Y].isBought = true;
+                        system.credits -= abilities[(int)pos[0].Y].cost;
                         layer = 0;
                     }
                     if (currentState == CurrentState.Config && layer == 1 && timer == 0)

@@ -1,0 +1,13 @@
+namespace ArcLancer
+{
+    public static class Program
+    {
+        static void Main()
+        {
+            using (Main game = new Main())
+            {
+                game.Run();
+            }
+        }
+    }
+}
