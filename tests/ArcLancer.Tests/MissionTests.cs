@@ -62,13 +62,14 @@ namespace ArcLancer.Tests
             StartNewGame(1);
             Mission mission = LaunchFromMenu(0);
             game.map.ships.Clear();
-            HoldUntil(() => mission.won, 100, Keys.Escape);
+            HoldUntil(() => mission.won && Main.currentState == Main.CurrentState.Mission, 100, Keys.Escape);
             Tap(Keys.Enter);
             Assert.Equal(Main.CurrentState.Menu, Main.currentState);
             Assert.Equal(mission.rewardCredits, game.system.credits);
             Assert.True(mission.isVr);
             Assert.Contains(game.mails, m => m.name == "Congratulations");
             Assert.Contains(game.mails, m => m.name == "Appointment");
+            Step(1);
             Assert.True(Medal("New Talent").isUnlocked);
             game.system.LoadSaveFiles(ref game.container, game.deviceManager);
             Assert.Equal(mission.rewardCredits, game.system.saveFiles[0].credits);
@@ -103,7 +104,7 @@ namespace ArcLancer.Tests
             Mission last = LaunchFromMenu(1);
             game.map.ships.Clear();
             game.map.wayPoints.Clear();
-            HoldUntil(() => last.won, 100, Keys.Escape);
+            HoldUntil(() => last.won && Main.currentState == Main.CurrentState.Mission, 100, Keys.Escape);
             Tap(Keys.Enter);
             Assert.Equal(Main.CurrentState.Credits, Main.currentState);
             Assert.Contains(game.mails, m => m.name == "Savior");
@@ -154,7 +155,7 @@ namespace ArcLancer.Tests
 
             Mission timed = FirstMission(m => m.failure == Mission.Failure.OverTimeLimit);
             map = new Map(timed.levelMap);
-            timed.minutes = timed.missionCounter * 1000;
+            timed.minutes = (timed.missionCounter + 1) * 1000;
             timed.Update(Frame(), PlayerIndex.One, game.player, map);
             Assert.True(timed.failed);
         }
