@@ -37,15 +37,16 @@ def png(name, w, h, rgba, frame=0):
 
 TEXTURES = [
     # name, width, height, colour (r, g, b, a), frame thickness (0 = filled)
-    ("Dark", 8, 8, (40, 40, 40, 255), 0),          # MenuScreen, Title, Tutorial
+    ("Dark", 8, 8, (40, 40, 40, 255), 0),          # Title, Tutorial
+    ("Window", 8, 8, (255, 255, 255, 90), 0),      # MenuScreen: tinted by the menu colour, stars show through
     ("Pane", 8, 8, (160, 160, 160, 255), 0),       # cursor highlight
-    ("White", 8, 8, (255, 255, 255, 255), 0),      # bar, Pixel, WhiteBlip
+    ("White", 8, 8, (255, 255, 255, 255), 0),      # Pixel, WhiteBlip
     ("Holder", 256, 32, (220, 220, 220, 255), 2),  # frame drawn over progress bars
     ("Green32", 32, 32, (0, 200, 0, 255), 0),      # button A, AllyHull
     ("Red32", 32, 32, (210, 0, 0, 255), 0),        # button B, EnemyHull
     ("Blue32", 32, 32, (0, 80, 230, 255), 0),      # button X
     ("Yellow32", 32, 32, (240, 220, 0, 255), 0),   # button Y, Bullet
-    ("Grey32", 32, 32, (128, 128, 128, 255), 0),   # other buttons, Mystery icon
+    ("Grey32", 32, 32, (128, 128, 128, 255), 0),   # other buttons, Mystery icon, bar (white text on it)
     ("Gold32", 32, 32, (255, 180, 0, 255), 0),     # Medal icon
     ("Green8", 8, 8, (0, 255, 0, 255), 0),         # radar blips
     ("Red8", 8, 8, (255, 0, 0, 255), 0),
