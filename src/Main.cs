@@ -147,7 +147,7 @@ namespace ArcLancer
             difficulty = 2;
 
             Viewport view = graphics.GraphicsDevice.Viewport;
-            aspectRatio = view.Width / graphics.GraphicsDevice.Viewport.Height;
+            aspectRatio = (float)view.Width / graphics.GraphicsDevice.Viewport.Height;
             base.Initialize();
         }
 
