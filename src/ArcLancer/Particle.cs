@@ -42,7 +42,6 @@ namespace ArcLancer
         public void Update(GameTime gametime)
         {
             pos += speed;
-            collision = new BoundingSphere(pos, 6);
             life += gametime.ElapsedGameTime.Milliseconds;
             if (life >= maxLife)
             {
