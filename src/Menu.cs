@@ -335,6 +335,8 @@ namespace SpaceAdventure
                     timer = clickDelay;
                     if (!(layer == 0 && currentState != CurrentState.Hub))
                         pos[layer] = Vector2.Zero;
+                    else
+                        pos[1] = Vector2.Zero;
                     sound.PlaySfx("Cursor");
                 }
                 //Select menu on hub

@@ -137,9 +137,24 @@ namespace ArcLancer.Tests
             Tap(Keys.Escape);
             Taps(Keys.Down, 4);
             Tap(Keys.Enter);
+            Tap(Keys.Down);
             Tap(Keys.Left);
             Assert.Equal(250, game.menu.menuColor.G);
             Assert.Equal(new Color(200, 255, 200), game.font.color);
+        }
+
+        [Fact]
+        public void BackingOutOfASecondLevelPageKeepsTheFirstLevelAndResetsTheSecond()
+        {
+            StartNewGame(1);
+            OpenHub(6);
+            Taps(Keys.Down, 4);
+            Tap(Keys.Enter);
+            Taps(Keys.Down, 2);
+            Tap(Keys.Escape);
+            Assert.Equal(0, game.menu.layer);
+            Assert.Equal(4, game.menu.pos[0].Y);
+            Assert.Equal(Vector2.Zero, game.menu.pos[1]);
         }
 
         [Fact]
