@@ -116,9 +116,9 @@ namespace ArcLancer
             if (dir == "S" || (dir == "R" && randomChance == 1))
                 startPos = new Vector3(size.X / 2, 0, size.Z-100);
             if (dir == "E" || (dir == "R" && randomChance == 2))
-                startPos = new Vector3(100, 0, size.Z / 2);
-            if (dir == "W" || (dir == "R" && randomChance == 3))
                 startPos = new Vector3(size.X-100, 0, size.Z / 2);
+            if (dir == "W" || (dir == "R" && randomChance == 3))
+                startPos = new Vector3(100, 0, size.Z / 2);
             if (dir == "NE" || (dir == "R" && randomChance == 4))
                 startPos = new Vector3(size.X-100, 0, 100);
             if (dir == "NW" || (dir == "R" && randomChance == 5))

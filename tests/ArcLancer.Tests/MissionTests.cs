@@ -161,6 +161,34 @@ namespace ArcLancer.Tests
         }
 
         [Fact]
+        public void AWestStartPutsThePlayerOnTheLowXSideAsTheWestCornersDo()
+        {
+            Map west = new Map(FirstMission(m => m.levelMap == "HiddenTreasure").levelMap);
+            Assert.Equal(new Vector3(100, 0, west.size.Z / 2), west.startPos);
+        }
+
+        [Fact]
+        public void ShipsOnNearestAimAtTheClosestShipWhateverItsDirection()
+        {
+            FriendlyShip ally = new FriendlyShip("Lancer Wing");
+            ally.targetBehavior = Ship.TargetingBehavior.Nearest;
+            EnemyShip far = new EnemyShip("Xeno Stinger");
+            far.pos = ally.pos + new Vector3(-600, 0, -500);
+            EnemyShip near = new EnemyShip("Xeno Stinger");
+            near.pos = ally.pos + new Vector3(100, 0, 0);
+            ally.ChooseTarget(new List<EnemyShip> { far, near });
+            Assert.Same(near, ally.currentTarget);
+
+            far.targetBehavior = Ship.TargetingBehavior.Nearest;
+            FriendlyShip wingman = new FriendlyShip("Lancer Wing");
+            ally.pos = far.pos + new Vector3(-600, 0, -500);
+            wingman.pos = far.pos + new Vector3(100, 0, 0);
+            game.player.pos = far.pos + new Vector3(-500, 0, -500);
+            far.ChooseTarget(game.player, new List<FriendlyShip> { ally, wingman });
+            Assert.Same(wingman, far.currentTarget);
+        }
+
+        [Fact]
         public void BulletsFlyForTheirRangeAndHomingOnesTurnToTheirTarget()
         {
             Particle straight = new Particle(100, 10, 0, Quaternion.Identity);

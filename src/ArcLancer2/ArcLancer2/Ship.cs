@@ -715,9 +715,9 @@ namespace ArcLancer
                 foreach(EnemyShip ship in otherShips)
                 {
                     Vector3 temp = ship.pos - pos;
-                    if ((temp.X + temp.Y + temp.Z) / 3 < range)
+                    if (temp.Length() < range)
                     {
-                        range = (temp.X + temp.Y + temp.Z) / 3;
+                        range = temp.Length();
                         currentTarget = ship;
                     }
                 }
@@ -786,14 +786,14 @@ namespace ArcLancer
                 foreach (FriendlyShip ship in otherShips)
                 {
                     Vector3 temp = ship.pos - pos;
-                    if ((temp.X + temp.Y + temp.Z) / 3 < range)
+                    if (temp.Length() < range)
                     {
-                        range = (temp.X + temp.Y + temp.Z) / 3;
+                        range = temp.Length();
                         currentTarget = ship;
                     }
                 }
                 Vector3 tempy = player.pos - pos;
-                if ((tempy.X + tempy.Y + tempy.Z) / 3 < range)
+                if (tempy.Length() < range)
                 {
                     currentTarget = player;
                 }
