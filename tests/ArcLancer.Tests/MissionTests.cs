@@ -163,7 +163,7 @@ namespace ArcLancer.Tests
         [Fact]
         public void AWestStartPutsThePlayerOnTheLowXSideAsTheWestCornersDo()
         {
-            Map west = new Map(FirstMission(m => m.levelMap == "HiddenTreasure").levelMap);
+            Map west = new Map("HiddenTreasure");
             Assert.Equal(new Vector3(100, 0, west.size.Z / 2), west.startPos);
         }
 
