@@ -5,6 +5,13 @@ using Microsoft.Xna.Framework.Storage;
 
 namespace StarCross
 {
+    public enum StorageDeviceSelectorEventResponse
+    {
+        None = 0,
+        Prompt = 1,
+        Force = 2,
+    }
+
     public class StorageDeviceEventArgs : EventArgs
     {
         public StorageDeviceSelectorEventResponse EventResponse;

@@ -121,15 +121,4 @@ namespace ArcLancer
             }
         }
     }
-
-}
-
-namespace StarCross
-{
-    public enum StorageDeviceSelectorEventResponse
-    {
-        None = 0,
-        Prompt = 1,
-        Force = 2,
-    }
 }
