@@ -132,7 +132,7 @@ namespace ArcLancer
             }
         }
 
-        #region Inilitize And Load Content
+        #region Initialize And Load Content
         protected override void Initialize()
         {
             graphics.IsFullScreen = false;
@@ -420,16 +420,16 @@ namespace ArcLancer
                 {
                     if (camera.staticPos.Y - camera.zoomPos.Y <= 10)
                     {
-                        int temp = 0;
+                        int active = 0;
                         for (int i = 0; i < missions.Count; i++)
                         {
                             if (missions[i].isActive)
                             {
-                                temp = i;
+                                active = i;
                             }
                         }
-                        player.Update(gametime, pIndex, camera, map.friction, graphics.GraphicsDevice, map, sound, missions[temp].counters,
-                            ref missions[temp].currentPoints, achievementHandler, achievements);
+                        player.Update(gametime, pIndex, camera, map.friction, graphics.GraphicsDevice, map, sound, missions[active].counters,
+                            ref missions[active].currentPoints, achievementHandler, achievements);
                         camera.Update(player);
                         map.Update(gametime, camera, player, graphics.GraphicsDevice, sound);
                     }
@@ -1398,8 +1398,8 @@ namespace ArcLancer
             sr.ReadLine();
             while (!sr.EndOfStream)
             {
-                string[] temp = sr.ReadLine().Split('\t');
-                achievements.Add(new Achievement(temp[0]));
+                string[] split = sr.ReadLine().Split('\t');
+                achievements.Add(new Achievement(split[0]));
             }
             foreach (Achievement a in achievements)
             {

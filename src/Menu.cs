@@ -553,19 +553,19 @@ namespace SpaceAdventure
             //-Hub Screen-
             if (currentState == CurrentState.Hub || currentState == CurrentState.Exit)
             {
-                bool isOld = false;
+                bool hasNew = false;
                 foreach (Mail mail in mails)
                     if (!mail.isRead)
-                        isOld = true;
-                if(!isOld)
+                        hasNew = true;
+                if(!hasNew)
                     font.Draw(batch, font.large, "MAIL", new Vector2(96, 64));
-                if(isOld)
+                if(hasNew)
                     font.Draw(batch, font.large, "MAIL -New-", new Vector2(96, 64));
-                isOld = false;
+                hasNew = false;
                 foreach (ArcLancer.Mission mission in missions)
                     if (!mission.isVr)
-                        isOld = true;
-                if (!isOld)
+                        hasNew = true;
+                if (!hasNew)
                     font.Draw(batch, font.large, "MISSIONS", new Vector2(96, 96));
                 else
                     font.Draw(batch, font.large, "MISSIONS -New-", new Vector2(96, 96));
@@ -574,11 +574,11 @@ namespace SpaceAdventure
                     font.Draw(batch, font.large, "R'n'D SHOP", new Vector2(96, 160));
                 else
                     font.Draw(batch, font.large, "R'n'D SHOP -New-", new Vector2(96, 160));
-                isOld = false;
+                hasNew = false;
                 foreach(SupportAbility ability in abilities)
                     if (!ability.isBought)
-                        isOld = true;
-                if (!isOld)
+                        hasNew = true;
+                if (!hasNew)
                 font.Draw(batch, font.large, "TALENTS", new Vector2(96, 192));
                 else
                     font.Draw(batch, font.large, "TALENTS -New-", new Vector2(96, 192));
@@ -1078,8 +1078,7 @@ namespace SpaceAdventure
         public void DrawShips(List<ArcLancer.Ship> ships, ArcLancer.Camera camera)
         {
             ships[(int)pos[0].Y].pos = new Vector3(40, 450, 30);
-            Quaternion temprot = Quaternion.CreateFromAxisAngle(new Vector3(0, -1, 0), 0.02f);
-            ships[(int)pos[0].Y].rotation *= temprot;
+            ships[(int)pos[0].Y].rotation *= Quaternion.CreateFromAxisAngle(new Vector3(0, -1, 0), 0.02f);
             Matrix[] transforms = new Matrix[ships[(int)pos[0].Y].hullModel.Bones.Count];
             ships[(int)pos[0].Y].hullModel.CopyAbsoluteBoneTransformsTo(transforms);
 

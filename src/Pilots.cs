@@ -46,17 +46,17 @@ namespace ArcLancer
             // Sets options from the database file
             StreamReader reader = new StreamReader("Data/Database/Pilots.txt");
             reader.ReadLine();
-            string[] stuff = reader.ReadLine().Split('\t');
-            while (stuff[0] != filename)
+            string[] split = reader.ReadLine().Split('\t');
+            while (split[0] != filename)
             {
                 // reads until the name of the pilot is found
-                stuff = reader.ReadLine().Split('\t');
+                split = reader.ReadLine().Split('\t');
             }
-            name = stuff[0];
-            faceTexPath = stuff[1];
-            lockOnSounds = stuff[2].Split('#');
-            killShotSounds = stuff[3].Split('#');
-            ejectSounds = stuff[4].Split('#');
+            name = split[0];
+            faceTexPath = split[1];
+            lockOnSounds = split[2].Split('#');
+            killShotSounds = split[3].Split('#');
+            ejectSounds = split[4].Split('#');
             reader.Close();
         }
         /// <summary>

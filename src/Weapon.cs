@@ -55,30 +55,30 @@ namespace ArcLancer
             //weapons data is read from a text file which explains a lot
             StreamReader reader = new StreamReader("Data/Database/Weapons.txt");
             reader.ReadLine();
-            string[] stuff = reader.ReadLine().Split('\t');
-            while (stuff[0] != filename)
+            string[] split = reader.ReadLine().Split('\t');
+            while (split[0] != filename)
             {
                 // keep the split being read until the weapon name is found
-                stuff = reader.ReadLine().Split('\t');
+                split = reader.ReadLine().Split('\t');
             }
-            name = stuff[0];
-            bulletModelPath = stuff[1];
-            bulletTexPath = stuff[2];
-            explosionModelPath = stuff[3];
-            explosionTexPath = stuff[4];
-            explosionType = int.Parse(stuff[5]);
-            reloadRate = int.Parse(stuff[6]);
-            range = int.Parse(stuff[7]);
-            speed = int.Parse(stuff[8]);
-            armorAttack = int.Parse(stuff[9]);
-            shieldAttack = int.Parse(stuff[10]);
-            numShots = int.Parse(stuff[11]);
-            maxAmmo = int.Parse(stuff[12]);
+            name = split[0];
+            bulletModelPath = split[1];
+            bulletTexPath = split[2];
+            explosionModelPath = split[3];
+            explosionTexPath = split[4];
+            explosionType = int.Parse(split[5]);
+            reloadRate = int.Parse(split[6]);
+            range = int.Parse(split[7]);
+            speed = int.Parse(split[8]);
+            armorAttack = int.Parse(split[9]);
+            shieldAttack = int.Parse(split[10]);
+            numShots = int.Parse(split[11]);
+            maxAmmo = int.Parse(split[12]);
             ammo = maxAmmo;
-            tracking = float.Parse(stuff[13], CultureInfo.InvariantCulture);
-            accuracy = float.Parse(stuff[14], CultureInfo.InvariantCulture);
-            targetTexPath = stuff[15];
-            fireSound = stuff[16];
+            tracking = float.Parse(split[13], CultureInfo.InvariantCulture);
+            accuracy = float.Parse(split[14], CultureInfo.InvariantCulture);
+            targetTexPath = split[15];
+            fireSound = split[16];
             reader.Close();
             target = null;
         }
@@ -183,82 +183,82 @@ namespace ArcLancer
         /// </summary>
         /// <param name="camera"></param>
         /// <param name="device"></param>
-        /// <param name="player"></param>
-        public void Fire(Camera camera, GraphicsDevice device, EnemyShip player)
+        /// <param name="enemy"></param>
+        public void Fire(Camera camera, GraphicsDevice device, EnemyShip enemy)
         {
             if (numShots == 1)
             {
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos;
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, enemy.rotation));
+                bullets[bullets.Count - 1].pos = enemy.pos;
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(enemy.rotation));
             }
             if (numShots == 2)
             {
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, enemy.rotation));
+                bullets[bullets.Count - 1].pos = enemy.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(enemy.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(enemy.rotation));
 
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, enemy.rotation));
+                bullets[bullets.Count - 1].pos = enemy.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(enemy.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(enemy.rotation));
             }
             if (numShots == 3)
             {
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos;
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, enemy.rotation));
+                bullets[bullets.Count - 1].pos = enemy.pos;
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(enemy.rotation));
 
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, enemy.rotation));
+                bullets[bullets.Count - 1].pos = enemy.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(enemy.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(enemy.rotation));
 
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, enemy.rotation));
+                bullets[bullets.Count - 1].pos = enemy.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(enemy.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(enemy.rotation));
             }
             reloadTimer = reloadRate;
-            rotation = player.rotation;
+            rotation = enemy.rotation;
         }
         /// <summary>
         /// Fires the selected weapon from the friend
         /// </summary>
         /// <param name="camera"></param>
         /// <param name="device"></param>
-        /// <param name="player"></param>
-        public void Fire(Camera camera, GraphicsDevice device, FriendlyShip player)
+        /// <param name="ally"></param>
+        public void Fire(Camera camera, GraphicsDevice device, FriendlyShip ally)
         {
             if (numShots == 1)
             {
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos;
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, ally.rotation));
+                bullets[bullets.Count - 1].pos = ally.pos;
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(ally.rotation));
             }
             if (numShots == 2)
             {
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, ally.rotation));
+                bullets[bullets.Count - 1].pos = ally.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(ally.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(ally.rotation));
 
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, ally.rotation));
+                bullets[bullets.Count - 1].pos = ally.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(ally.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(ally.rotation));
             }
             if (numShots == 3)
             {
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos;
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, ally.rotation));
+                bullets[bullets.Count - 1].pos = ally.pos;
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(ally.rotation));
 
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, ally.rotation));
+                bullets[bullets.Count - 1].pos = ally.pos + Vector3.Transform(new Vector3(16, 0, 0), Matrix.CreateFromQuaternion(ally.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(ally.rotation));
 
-                bullets.Add(new Particle(range, speed, tracking, player.rotation));
-                bullets[bullets.Count - 1].pos = player.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(player.rotation));
-                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(player.rotation));
+                bullets.Add(new Particle(range, speed, tracking, ally.rotation));
+                bullets[bullets.Count - 1].pos = ally.pos + Vector3.Transform(new Vector3(-16, 0, 0), Matrix.CreateFromQuaternion(ally.rotation));
+                bullets[bullets.Count - 1].speed = Vector3.Transform(new Vector3(1 * (float)((rand.NextDouble() * 2 - 1) * (accuracy)), 0, speed), Matrix.CreateFromQuaternion(ally.rotation));
             }
             reloadTimer = reloadRate;
-            rotation = player.rotation;
+            rotation = ally.rotation;
         }
         /// <summary>
         /// Explodes that weapon from the bullet about to be removed

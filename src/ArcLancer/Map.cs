@@ -257,13 +257,13 @@ namespace ArcLancer
                 if (key == "#DebrisRandom")
                 {
                     int amount = int.Parse(myReader.ReadLine());
-                    int phy = int.Parse(myReader.ReadLine());
-                    string mod = myReader.ReadLine();
+                    int hp = int.Parse(myReader.ReadLine());
+                    string model = myReader.ReadLine();
                     string tex = myReader.ReadLine();
-                    int value = int.Parse(myReader.ReadLine());
+                    int collisionSize = int.Parse(myReader.ReadLine());
                     for (int i = 0; i < amount; i++)
                     {
-                        debris.Add(new Debris(phy, mod, tex, new Vector3(rand.Next((int)size.X), 0, rand.Next((int)size.Z)), rand, value));
+                        debris.Add(new Debris(hp, model, tex, new Vector3(rand.Next((int)size.X), 0, rand.Next((int)size.Z)), rand, collisionSize));
                     }
                 }
             }

@@ -137,15 +137,15 @@ namespace ArcLancer
             }
             if (success == Success.KillBoss)
             {
-                bool flag = true;
+                bool bossesDown = true;
                 foreach (EnemyShip ship in map.ships)
                 {
                     if (ship.isBoss)
                     {
-                        flag = false;
+                        bossesDown = false;
                     }
                 }
-                if (flag)
+                if (bossesDown)
                 {
                     won = true;
                 }
@@ -165,15 +165,15 @@ namespace ArcLancer
             }
             if (failure == Failure.AllyBossDestroyed)
             {
-                bool flag = true;
+                bool bossesDown = true;
                 foreach (FriendlyShip ship in map.allyShips)
                 {
                     if (ship.isBoss)
                     {
-                        flag = false;
+                        bossesDown = false;
                     }
                 }
-                if (flag)
+                if (bossesDown)
                 {
                     failed = true;
                 }

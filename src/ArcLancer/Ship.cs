@@ -39,7 +39,7 @@ namespace ArcLancer
         public int radarRange;
         public bool isThrusting;
         public int thrustTimer;
-        public bool isCollided, shieldColllided;
+        public bool isCollided, shieldCollided;
         public int shieldTimer;
         public Texture2D hudTex; public string hudTexPath;
         public Texture2D hullTex; public string hullTexPath;
@@ -218,14 +218,14 @@ namespace ArcLancer
 
             collision = new BoundingSphere(pos, 16);
             if (shieldTimer == 0) isCollided = false;
-            float closestX = radarRange;
+            float closestDistance = radarRange;
             foreach (EnemyShip enemy in map.ships)
             {
-                Vector3 temp = pos - enemy.pos;
-                float tempTotal = Math.Abs(temp.X) + Math.Abs(temp.Y) + Math.Abs(temp.Z);
-                if (tempTotal < closestX)
+                Vector3 offset = pos - enemy.pos;
+                float distance = Math.Abs(offset.X) + Math.Abs(offset.Y) + Math.Abs(offset.Z);
+                if (distance < closestDistance)
                 {
-                    closestX = tempTotal;
+                    closestDistance = distance;
                     weapons[selectedWeapon].target = enemy;
                 }
                 foreach (Weapon cannons in enemy.weapons)
@@ -548,14 +548,14 @@ namespace ArcLancer
                     if (dist <= radarRange)
                     {
 
-                        float percentChange = 64 / (float)radarRange;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)radarRange;
+                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipEnemyTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, GetRadarDepth(enemy, camera), SpriteEffects.None, 0);
                     }
                     else
                     {
-                        float percentChange = 64 / (float)dist;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)dist;
+                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipEnemyTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, GetRadarDepth(enemy, camera), SpriteEffects.None, 0);
                     }
                 }
@@ -565,14 +565,14 @@ namespace ArcLancer
                     if (dist <= radarRange)
                     {
 
-                        float percentChange = 64 / (float)radarRange;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)radarRange;
+                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipBossTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, GetRadarDepth(enemy, camera), SpriteEffects.None, 0);
                     }
                     else
                     {
-                        float percentChange = 64 / (float)dist;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)dist;
+                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipBossTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, GetRadarDepth(enemy, camera), SpriteEffects.None, 0);
                     }
                 }
@@ -583,50 +583,50 @@ namespace ArcLancer
                 if (dist <= radarRange)
                 {
 
-                    float percentChange = 64 / (float)radarRange;
-                    Vector2 blipPos = (new Vector2(waypoint.pos.X, waypoint.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                    float radarScale = 64 / (float)radarRange;
+                    Vector2 blipPos = (new Vector2(waypoint.pos.X, waypoint.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                     batch.Draw(map.blipTargetTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    float percentChange = 64 / (float)dist;
-                    Vector2 blipPos = (new Vector2(waypoint.pos.X, waypoint.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                    float radarScale = 64 / (float)dist;
+                    Vector2 blipPos = (new Vector2(waypoint.pos.X, waypoint.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                     batch.Draw(map.blipTargetTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipTargetTex.Width, map.blipTargetTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                 }
             }
-            foreach (FriendlyShip enemy in map.allyShips)
+            foreach (FriendlyShip ally in map.allyShips)
             {
-                if (!enemy.isBoss)
+                if (!ally.isBoss)
                 {
-                    float dist = Vector3.Distance(pos, enemy.pos);
+                    float dist = Vector3.Distance(pos, ally.pos);
                     if (dist <= radarRange)
                     {
 
-                        float percentChange = 64 / (float)radarRange;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)radarRange;
+                        Vector2 blipPos = (new Vector2(ally.pos.X, ally.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipFriendlyTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                     }
                     else
                     {
-                        float percentChange = 64 / (float)dist;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)dist;
+                        Vector2 blipPos = (new Vector2(ally.pos.X, ally.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipFriendlyTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipFriendlyTex.Width, map.blipFriendlyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                     }
                 }
                 else
                 {
-                    float dist = Vector3.Distance(pos, enemy.pos);
+                    float dist = Vector3.Distance(pos, ally.pos);
                     if (dist <= radarRange)
                     {
 
-                        float percentChange = 64 / (float)radarRange;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)radarRange;
+                        Vector2 blipPos = (new Vector2(ally.pos.X, ally.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipProtectTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                     }
                     else
                     {
-                        float percentChange = 64 / (float)dist;
-                        Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * percentChange;
+                        float radarScale = 64 / (float)dist;
+                        Vector2 blipPos = (new Vector2(ally.pos.X, ally.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipProtectTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipFriendlyTex.Width, map.blipFriendlyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                     }
                 }
@@ -651,8 +651,8 @@ namespace ArcLancer
 
         public void AdjustSpeed(int reverse)
         {
-            float currentSpeedtest = Vector3.Distance(pos, oldPos);
-            if (currentSpeedtest > maxSpeed)
+            float measuredSpeed = Vector3.Distance(pos, oldPos);
+            if (measuredSpeed > maxSpeed)
             {
                 speed *= .9f;
             }
@@ -714,10 +714,10 @@ namespace ArcLancer
                 float range = radarRange;
                 foreach(EnemyShip ship in otherShips)
                 {
-                    Vector3 temp = ship.pos - pos;
-                    if (temp.Length() < range)
+                    Vector3 toShip = ship.pos - pos;
+                    if (toShip.Length() < range)
                     {
-                        range = temp.Length();
+                        range = toShip.Length();
                         currentTarget = ship;
                     }
                 }
@@ -785,15 +785,15 @@ namespace ArcLancer
                 float range = radarRange;
                 foreach (FriendlyShip ship in otherShips)
                 {
-                    Vector3 temp = ship.pos - pos;
-                    if (temp.Length() < range)
+                    Vector3 toShip = ship.pos - pos;
+                    if (toShip.Length() < range)
                     {
-                        range = temp.Length();
+                        range = toShip.Length();
                         currentTarget = ship;
                     }
                 }
-                Vector3 tempy = player.pos - pos;
-                if (tempy.Length() < range)
+                Vector3 toPlayer = player.pos - pos;
+                if (toPlayer.Length() < range)
                 {
                     currentTarget = player;
                 }

@@ -105,7 +105,7 @@ namespace SpaceAdventure
                 writer.WriteLine(selectedShip);
 
                 string data = "";
-                string data2 = "";
+                string levels = "";
 
                 // Mission names and isVR
                 foreach (Mission mission in missions)
@@ -150,7 +150,7 @@ namespace SpaceAdventure
 
                 // Store ships
                 data = "";
-                data2 = "";
+                levels = "";
                 foreach (Ship ship in storeShips)
                 {
                     data += ship.name + "#";
@@ -159,14 +159,14 @@ namespace SpaceAdventure
                 writer.WriteLine(data);
                 foreach (Ship ship in storeShips)
                 {
-                    data2 += ship.level + "#";
+                    levels += ship.level + "#";
                 }
-                data2 = data2.Remove(data2.Length-1, 1);
-                writer.WriteLine(data2);
+                levels = levels.Remove(levels.Length-1, 1);
+                writer.WriteLine(levels);
 
                 // Hangar ships
                 data = "";
-                data2 = "";
+                levels = "";
                 foreach (Ship ship in ships)
                 {
                     data += ship.name + "#";
@@ -175,10 +175,10 @@ namespace SpaceAdventure
                 writer.WriteLine(data);
                 foreach (Ship ship in ships)
                 {
-                    data2 += ship.level + "#";
+                    levels += ship.level + "#";
                 }
-                data2 = data2.Remove(data2.Length-1, 1);
-                writer.WriteLine(data2);
+                levels = levels.Remove(levels.Length-1, 1);
+                writer.WriteLine(levels);
 
                 // Mails
                 data = "";

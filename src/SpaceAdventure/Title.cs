@@ -224,7 +224,7 @@ namespace SpaceAdventure
             }
             if (currentState == CurrentState.Loading)
             {
-                int start = 0;
+                int slot = 0;
                 int page = 0;
                 if (pos.Y > 7)
                 {
@@ -238,19 +238,19 @@ namespace SpaceAdventure
                 {
                     page = 3;
                 }
-                int adjust = 8 * page;
-                for(start = adjust; start <= adjust + 7; start++)
+                int firstSlot = 8 * page;
+                for(slot = firstSlot; slot <= firstSlot + 7; slot++)
                 {
-                    if (start < system.saveFiles.Count)
+                    if (slot < system.saveFiles.Count)
                     {
-                        if (system.saveFiles[start].gametime != 0)
+                        if (system.saveFiles[slot].gametime != 0)
                         {
-                            font.Draw(batch, font.medium, "Time: " + system.saveFiles[start].hours_played / 3600000 + ":" + system.saveFiles[start].minutes_played / 60000 + ":" + system.saveFiles[start].seconds_played / 1000, new Vector2(448, 64 + 64 * (start - 8 * page)));
-                            font.Draw(batch, font.medium, "Credits: " + system.saveFiles[start].credits, new Vector2(448, 96 + 64 * (start - 8 * page)));
+                            font.Draw(batch, font.medium, "Time: " + system.saveFiles[slot].hours_played / 3600000 + ":" + system.saveFiles[slot].minutes_played / 60000 + ":" + system.saveFiles[slot].seconds_played / 1000, new Vector2(448, 64 + 64 * (slot - 8 * page)));
+                            font.Draw(batch, font.medium, "Credits: " + system.saveFiles[slot].credits, new Vector2(448, 96 + 64 * (slot - 8 * page)));
                         }
-                        if (system.saveFiles[start].gametime == 0)
+                        if (system.saveFiles[slot].gametime == 0)
                         {
-                            font.Draw(batch, font.large, "--EMPTY--", new Vector2(448, 64 + 64 * (start - 8 * page)));
+                            font.Draw(batch, font.large, "--EMPTY--", new Vector2(448, 64 + 64 * (slot - 8 * page)));
                         }
                     }
                 }

@@ -157,8 +157,8 @@ namespace ArcLancer
             {
                 if (hostileSeen)
                 {
-                    int decision2 = rand.Next(2);
-                    if (decision2 == 0)
+                    int decision = rand.Next(2);
+                    if (decision == 0)
                     {
                         currentState = CurrentState.Attacking;
                         currentTarget = null;
@@ -169,7 +169,7 @@ namespace ArcLancer
                             currentState = CurrentState.Following;
                         }
                     }
-                    if (decision2 == 1)
+                    if (decision == 1)
                     {
                         currentState = CurrentState.Evading;
                         evadeType = rand.Next(4);
