@@ -1016,9 +1016,9 @@ namespace ArcLancer
             player.armor = player.maxArmor;
             player.maxShields = (int)(player.maxShields * (1 + (player.percentChange * player.level)));
             player.shields = player.maxShields;
-            player.turnSpeed *= (float)(1 + (player.percentChange * player.level));
-            player.accel *= (float)(1 + (player.percentChange * player.level));
-            player.maxSpeed *= (float)(1 + (player.percentChange * player.level));
+            player.turnSpeed *= 1 + (player.percentChange * player.level);
+            player.accel *= 1 + (player.percentChange * player.level);
+            player.maxSpeed *= 1 + (player.percentChange * player.level);
 
             foreach (Weapon w in player.weapons)
             {
@@ -1333,9 +1333,9 @@ namespace ArcLancer
                 s.armor = s.maxArmor;
                 s.maxShields = (int)(s.maxShields * (1 + s.percentChange * s.level));
                 s.shields = s.maxShields;
-                s.turnSpeed *= (float)(1 + (s.percentChange * s.level));
-                s.accel *= (float)(1 + (s.percentChange * s.level));
-                s.maxSpeed *= (float)(1 + (s.percentChange * s.level));
+                s.turnSpeed *= 1 + (s.percentChange * s.level);
+                s.accel *= 1 + (s.percentChange * s.level);
+                s.maxSpeed *= 1 + (s.percentChange * s.level);
 
                 foreach (Weapon w in s.weapons)
                 {
@@ -1363,9 +1363,9 @@ namespace ArcLancer
                 s.armor = s.maxArmor;
                 s.maxShields = (int)(s.maxShields * (1 + s.percentChange * s.level));
                 s.shields = s.maxShields;
-                s.turnSpeed *= (float)(1 + (s.percentChange * s.level));
-                s.accel *= (float)(1 + (s.percentChange * s.level));
-                s.maxSpeed *= (float)(1 + (s.percentChange * s.level));
+                s.turnSpeed *= 1 + (s.percentChange * s.level);
+                s.accel *= 1 + (s.percentChange * s.level);
+                s.maxSpeed *= 1 + (s.percentChange * s.level);
 
                 foreach (Weapon w in s.weapons)
                 {

@@ -35,7 +35,7 @@ namespace TEA
 		}
 	}
 
-    public class SkyReader : ContentTypeReader<Sky>                 // Used to read as indoor file in as a Content Project
+    public class SkyReader : ContentTypeReader<Sky>                 // Reads a Sky built by a Content Project
     {
         protected override Sky Read(ContentReader input, Sky existingInstance)
         {

@@ -273,7 +273,7 @@ namespace ArcLancer
             {
                 if (explosionType == 0)
                 {
-                    Vector3 noise = new Vector3((float)(rand.NextDouble() * 2) - 1, (float)((float)(rand.NextDouble() * 2) - 1), 0);
+                    Vector3 noise = new Vector3((float)(rand.NextDouble() * 2) - 1, (float)(rand.NextDouble() * 2) - 1, 0);
                     explosions.Add(new Particle());
                     explosions[explosions.Count - 1].pos = bullet.pos;
                     explosions[explosions.Count - 1].speed = Vector3.Transform(new Vector3(0, 0, 1) + noise, Matrix.CreateFromQuaternion(player.rotation));

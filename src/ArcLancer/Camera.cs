@@ -57,19 +57,18 @@ namespace ArcLancer
             pos = staticPos;
             up = Vector3.Transform(staticUp, Matrix.CreateFromQuaternion(rotation));
             ahead = Vector3.Transform(staticPos + new Vector3(0, 0, -10), Matrix.CreateFromQuaternion(rotation));
-            ahead += Vector3.Zero;
             viewMatrix = Matrix.CreateLookAt(pos, ahead, up);
         }
 
         public static Quaternion CreateFromYawPitchRoll(Vector3 up, float yaw, Vector3 right, float pitch, Vector3 forward, float roll)
         {
-            Quaternion qYaw = Quaternion.CreateFromAxisAngle(up, (float)yaw);
+            Quaternion qYaw = Quaternion.CreateFromAxisAngle(up, yaw);
             qYaw.Normalize();
 
-            Quaternion qPitch = Quaternion.CreateFromAxisAngle(right, (float)pitch);
+            Quaternion qPitch = Quaternion.CreateFromAxisAngle(right, pitch);
             qPitch.Normalize();
 
-            Quaternion qRoll = Quaternion.CreateFromAxisAngle(forward, (float)roll);
+            Quaternion qRoll = Quaternion.CreateFromAxisAngle(forward, roll);
             qRoll.Normalize();
 
             Quaternion result = (qYaw * qPitch) * qRoll;

@@ -444,12 +444,7 @@ namespace ArcLancer
 
         public bool IsOnScreen(Vector3 source, Vector3 position)
         {
-            bool onScreen = false;
-            if (Vector3.Distance(source, position) < 700)
-            {
-                onScreen = true;
-            }
-            return onScreen;
+            return Vector3.Distance(source, position) < 700;
         }
 
     }

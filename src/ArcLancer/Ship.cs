@@ -554,7 +554,7 @@ namespace ArcLancer
                     }
                     else
                     {
-                        float radarScale = 64 / (float)dist;
+                        float radarScale = 64 / dist;
                         Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipEnemyTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, GetRadarDepth(enemy, camera), SpriteEffects.None, 0);
                     }
@@ -571,7 +571,7 @@ namespace ArcLancer
                     }
                     else
                     {
-                        float radarScale = 64 / (float)dist;
+                        float radarScale = 64 / dist;
                         Vector2 blipPos = (new Vector2(enemy.pos.X, enemy.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipBossTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipEnemyTex.Width, map.blipEnemyTex.Height), Color.White, 0, Vector2.Zero, GetRadarDepth(enemy, camera), SpriteEffects.None, 0);
                     }
@@ -589,7 +589,7 @@ namespace ArcLancer
                 }
                 else
                 {
-                    float radarScale = 64 / (float)dist;
+                    float radarScale = 64 / dist;
                     Vector2 blipPos = (new Vector2(waypoint.pos.X, waypoint.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                     batch.Draw(map.blipTargetTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipTargetTex.Width, map.blipTargetTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                 }
@@ -608,7 +608,7 @@ namespace ArcLancer
                     }
                     else
                     {
-                        float radarScale = 64 / (float)dist;
+                        float radarScale = 64 / dist;
                         Vector2 blipPos = (new Vector2(ally.pos.X, ally.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipFriendlyTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipFriendlyTex.Width, map.blipFriendlyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                     }
@@ -625,7 +625,7 @@ namespace ArcLancer
                     }
                     else
                     {
-                        float radarScale = 64 / (float)dist;
+                        float radarScale = 64 / dist;
                         Vector2 blipPos = (new Vector2(ally.pos.X, ally.pos.Z) - new Vector2(pos.X, pos.Z)) * radarScale;
                         batch.Draw(map.blipProtectTex, new Vector2(64 + (blipPos.X + 64), 504 - gridTex.Height + (blipPos.Y + 64)), new Rectangle(0, 0, map.blipFriendlyTex.Width, map.blipFriendlyTex.Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
                     }
@@ -635,15 +635,15 @@ namespace ArcLancer
 
         public void DrawHud(Camera camera, SpriteBatch batch, Font font, Map map)
         {
-            int size = (int)((128f / maxArmor) * (float)armor);
+            int size = (int)((128f / maxArmor) * armor);
             batch.Draw(barTex, new Rectangle(512, 448, 128, 16), new Color(100, 50, 50));
             batch.Draw(barTex, new Rectangle(512, 448, size, 16), new Color(200, 100, 100));
-            font.Draw(batch, font.small, "Armor: " + (int)((100f / (float)maxArmor) * (float)armor) + "%", new Vector2(512, 448), Color.White);
-            size = (int)((128f / maxShields) * (float)shields);
+            font.Draw(batch, font.small, "Armor: " + (int)((100f / maxArmor) * armor) + "%", new Vector2(512, 448), Color.White);
+            size = (int)((128f / maxShields) * shields);
             batch.Draw(barTex, new Rectangle(512, 480, 128, 16), new Color(50, 50, 100));
             batch.Draw(barTex, new Rectangle(512, 480, size, 16), new Color(100, 100, 200));
-            font.Draw(batch, font.small, "Shields: " + (int)((100f / (float)maxShields) * (float)shields) + "%", new Vector2(512, 480), Color.White);
-            size = (int)((128f / weapons[selectedWeapon].maxAmmo) * (float)weapons[selectedWeapon].ammo);
+            font.Draw(batch, font.small, "Shields: " + (int)((100f / maxShields) * shields) + "%", new Vector2(512, 480), Color.White);
+            size = (int)((128f / weapons[selectedWeapon].maxAmmo) * weapons[selectedWeapon].ammo);
             batch.Draw(barTex, new Rectangle(512, 512, 128, 16), new Color(100, 100, 50));
             batch.Draw(barTex, new Rectangle(512, 512, size, 16), new Color(200, 200, 100));
             font.Draw(batch, font.small, weapons[selectedWeapon].name + ": " + weapons[selectedWeapon].ammo, new Vector2(512, 512), Color.White);
@@ -852,44 +852,37 @@ namespace ArcLancer
             }
         }
 
-        public static Quaternion PointToTarget(Vector3 ArrowPosition, Vector3 TargetPosition, Vector3 direction)
+        public static Quaternion PointToTarget(Vector3 arrowPosition, Vector3 targetPosition, Vector3 direction)
         {
-            Vector3 Direction = TargetPosition - ArrowPosition;
-            Vector3 FrontDirection = direction;
+            Vector3 toTarget = targetPosition - arrowPosition;
 
-            Direction.Normalize();
+            toTarget.Normalize();
 
-            double AngleBetween = Math.Acos(Vector3.Dot(Direction, FrontDirection));
+            double angleBetween = Math.Acos(Vector3.Dot(toTarget, direction));
 
-            Vector3 Axis = Vector3.Cross(FrontDirection, Direction);
+            Vector3 axis = Vector3.Cross(direction, toTarget);
 
-            Axis.Normalize();
-            Quaternion quat = Quaternion.CreateFromAxisAngle(Axis, (float)AngleBetween);
-            return quat;
+            axis.Normalize();
+            return Quaternion.CreateFromAxisAngle(axis, (float)angleBetween);
         }
 
         public float GetRadarX(Ship target, Camera camera)
         {
-            float radarPosition = 0;
             Vector3 relativePos = target.pos - pos;
             relativePos = Vector3.Transform(relativePos, Matrix.CreateRotationY(rot.Y));
-            radarPosition = -relativePos.X;
-            return radarPosition;
+            return -relativePos.X;
         }
 
         public float GetRadarY(Ship target, Camera camera)
         {
-            float radarPosition = 0;
             Vector3 relativePos = target.pos - pos;
             relativePos = Vector3.Transform(relativePos, Matrix.CreateRotationY(rot.Y));
-            radarPosition = -relativePos.Z;
-            return radarPosition;
+            return -relativePos.Z;
         }
 
         public float GetRadarDepth(Ship target, Camera camera)
         {
-            float radarDepth = 1;
-            return radarDepth;
+            return 1;
         }
     }
 }
