@@ -350,22 +350,22 @@ namespace ArcLancer
 
             hours += gametime.ElapsedGameTime.Milliseconds;
             
-            if (((minutes) / 60000) < 10)
+            if (minutes / 60000 < 10)
             {
-                output += "0" + (minutes )/ 60000;
+                output += "0" + minutes / 60000;
             }
             else
             {
-                output += ((minutes) / 60000);
+                output += minutes / 60000;
             }
             output += ":";
-            if ((seconds / 1000) < 10)
+            if (seconds / 1000 < 10)
             {
-                output += "0" + (seconds)/ 1000;
+                output += "0" + seconds / 1000;
             }
             else
             {
-                output += (seconds) / 1000;
+                output += seconds / 1000;
             }
 
             return output;

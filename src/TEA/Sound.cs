@@ -93,25 +93,25 @@ namespace TEA
             bgm.Pause();
         }
 
-        public void PlaySfx(string song_name)
+        public void PlaySfx(string cue_name)
         {
             if (sfx.Count <= maxSfx)
             {
-                sfx.Add(sound_bank.GetCue(song_name));
+                sfx.Add(sound_bank.GetCue(cue_name));
                 sfx[sfx.Count - 1].Play();
             }
         }
 
-        public void PlayVoice(string song_name)
+        public void PlayVoice(string cue_name)
         {
-            voices.Add(sound_bank.GetCue(song_name));
+            voices.Add(sound_bank.GetCue(cue_name));
             voices[voices.Count - 1].Play();
         }
 
-        public void PlayBriefing(string song_name)
+        public void PlayBriefing(string cue_name)
         {
             StopBriefing();
-            briefing = sound_bank.GetCue(song_name);
+            briefing = sound_bank.GetCue(cue_name);
             briefing.Play();
         }
 
