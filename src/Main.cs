@@ -157,6 +157,7 @@ namespace ArcLancer
             ships = new List<Ship>();
             storeShips = new List<Ship>();
             mails = new List<Mail>();
+            if (batch != null) batch.Dispose();
             batch = new SpriteBatch(GraphicsDevice);
             missions.Add(new Mission("Fitness Test"));
             mails.Add(new Mail("Initiation"));

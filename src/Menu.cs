@@ -533,7 +533,7 @@ namespace SpaceAdventure
             }
             foreach (ArcLancer.Particle star in stars)
                 star.Update(gametime);
-            for (int u = 0; u < stars.Count; u++)
+            for (int u = stars.Count - 1; u >= 0; u--)
                 if (stars[u].isDone)
                     stars.Remove(stars[u]);
             font.color = new Color(menuColor.R + 200, menuColor.G + 200, menuColor.B + 200);
@@ -728,7 +728,7 @@ namespace SpaceAdventure
                     font.Draw(batch, font.medium, "Armor: " + ships[(int)pos[0].Y].maxArmor, new Vector2(96, 144));
                     font.Draw(batch, font.medium, "Shields: " + ships[(int)pos[0].Y].maxShields, new Vector2(96, 176));
                     font.Draw(batch, font.medium, "Shield-Regen: " + ships[(int)pos[0].Y].maxShields * ships[(int)pos[0].Y].shieldRegenRate / 1000, new Vector2(96, 208));
-                    font.Draw(batch, font.medium, "Thrust: " + ((int)ships[(int)pos[0].Y].maxSpeed * 100), new Vector2(96, 240));
+                    font.Draw(batch, font.medium, "Thrust: " + ((int)(ships[(int)pos[0].Y].maxSpeed * 100)), new Vector2(96, 240));
                     font.Draw(batch, font.medium, "Accel: " + ((int)(ships[(int)pos[0].Y].accel*3000)), new Vector2(96, 272));
                     for (i = 0; i < ships[(int)pos[0].Y].weapons.Count; i++)
                     {
@@ -795,7 +795,7 @@ namespace SpaceAdventure
                     font.Draw(batch, font.medium, "Armor: " + storeShips[(int)pos[0].Y].maxArmor, new Vector2(96, 144));
                     font.Draw(batch, font.medium, "Shields: " + storeShips[(int)pos[0].Y].maxShields, new Vector2(96, 176));
                     font.Draw(batch, font.medium, "Shield-Regen: " + storeShips[(int)pos[0].Y].maxShields * storeShips[(int)pos[0].Y].shieldRegenRate / 1000, new Vector2(96, 208));
-                    font.Draw(batch, font.medium, "Thrust: " + ((int)storeShips[(int)pos[0].Y].maxSpeed * 100), new Vector2(96, 240));
+                    font.Draw(batch, font.medium, "Thrust: " + ((int)(storeShips[(int)pos[0].Y].maxSpeed * 100)), new Vector2(96, 240));
                     font.Draw(batch, font.medium, "Accel: " + ((int)(storeShips[(int)pos[0].Y].accel*3000)), new Vector2(96, 272));
                     for (i = 0; i < storeShips[(int)pos[0].Y].weapons.Count; i++)
                     {

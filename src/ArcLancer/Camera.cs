@@ -81,7 +81,7 @@ namespace ArcLancer
         {
             var viewVector = target - position;
             var right = Vector3.Cross(viewVector, up);
-            var q = CreateFromYawPitchRoll(up, yaw, right, pitch, viewVector, roll);
+            var q = CreateFromYawPitchRoll(Vector3.Normalize(up), yaw, Vector3.Normalize(right), pitch, Vector3.Normalize(viewVector), roll);
             target = position + Vector3.Transform(viewVector, q);
             up = Vector3.Transform(up, q);
             return Matrix.CreateLookAt(position, target, up);

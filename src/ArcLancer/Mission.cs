@@ -111,6 +111,7 @@ namespace ArcLancer
             missionCounter = int.Parse(stats[6]);
             briefingAudio = stats[7];
             briefing = stats[8].Split('#');
+            reader.Close();
         }
 
         public void Update(GameTime gametime, PlayerIndex pIndex, Ship player, Map map)
@@ -186,7 +187,7 @@ namespace ArcLancer
             {
                 counter.Update(gametime);
             }
-            for (int i = 0; i < counters.Count; i++)
+            for (int i = counters.Count - 1; i >= 0; i--)
             {
                 if (counters[i].lifetime >= counters[i].maxLifeTime)
                 {

@@ -210,7 +210,7 @@ namespace ArcLancer
                 thrust.Update(gametime);
             }
 
-            for (int i = 0; i < thrusts.Count; i++)
+            for (int i = thrusts.Count - 1; i >= 0; i--)
             {
                 if (thrusts[i].isDone)
                     thrusts.Remove(thrusts[i]);
@@ -249,12 +249,15 @@ namespace ArcLancer
                                 }
 
                             }
-                            if (enemy.collision.Intersects(junk.collision))
-                            {
-                                junk.speed = Vector3.Transform(Vector3.Backward * enemy.currentSpeed, Matrix.CreateFromQuaternion(PointToTarget(junk.pos, enemy.pos, Vector3.Forward)));
-                                enemy.speed = Vector3.Transform(Vector3.Backward * enemy.currentSpeed, Matrix.CreateFromQuaternion(PointToTarget(enemy.pos, junk.pos, Vector3.Forward)));
-                            }
                         }
+                    }
+                }
+                foreach (Debris junk in map.debris)
+                {
+                    if (enemy.collision.Intersects(junk.collision))
+                    {
+                        junk.speed = Vector3.Transform(Vector3.Backward * enemy.currentSpeed, Matrix.CreateFromQuaternion(PointToTarget(junk.pos, enemy.pos, Vector3.Forward)));
+                        enemy.speed = Vector3.Transform(Vector3.Backward * enemy.currentSpeed, Matrix.CreateFromQuaternion(PointToTarget(enemy.pos, junk.pos, Vector3.Forward)));
                     }
                 }
                 foreach (Weapon cannons in weapons)

@@ -93,7 +93,7 @@ namespace SpaceAdventure
                 Stream stream;
 
                 stream = container.CreateFile(filename + "system_" + pos + ".tea");
-                var writer = new StreamWriter(stream);
+                using var writer = new StreamWriter(stream);
 
                 writer.WriteLine(menu.seconds.ToString());
                 writer.WriteLine(menu.minutes.ToString());
@@ -215,6 +215,7 @@ namespace SpaceAdventure
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
 
@@ -265,7 +266,7 @@ namespace SpaceAdventure
                 Stream stream;
 
                 stream = container.OpenFile(filename + "system_" + pos + ".tea", FileMode.Open);
-                var reader = new StreamReader(stream);
+                using var reader = new StreamReader(stream);
 
                 menu.seconds = int.Parse(reader.ReadLine(), NumberStyles.Integer);
                 menu.minutes = int.Parse(reader.ReadLine(), NumberStyles.Integer);
@@ -376,6 +377,7 @@ namespace SpaceAdventure
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
 
@@ -405,7 +407,7 @@ namespace SpaceAdventure
                     Stream stream;
 
                     stream = container.OpenFile(filename + "system_" + i + ".tea", FileMode.Open);
-                    var reader = new StreamReader(stream);
+                    using var reader = new StreamReader(stream);
 
                     saveFiles[i].seconds_played = int.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
                     saveFiles[i].minutes_played = int.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);

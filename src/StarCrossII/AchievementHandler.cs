@@ -56,7 +56,7 @@ namespace StarCrossII
         public void Save(StorageDeviceManager deviceManager, ref StorageContainer container, List<Achievement> achievements)
         {
             string filename = Open(deviceManager, ref container);
-            StreamWriter writer = new StreamWriter(container.CreateFile(filename));
+            using StreamWriter writer = new StreamWriter(container.CreateFile(filename));
             foreach (Achievement a in achievements)
             {
                 writer.WriteLine(a.handle + "\t" + a.variable + "\t" + a.isUnlocked);
@@ -73,7 +73,7 @@ namespace StarCrossII
             string filename = Open(deviceManager, ref container);
             if (container.FileExists(filename))
             {
-                StreamReader reader = new StreamReader(container.OpenFile(filename, FileMode.Open));
+                using StreamReader reader = new StreamReader(container.OpenFile(filename, FileMode.Open));
                 while (!reader.EndOfStream)
                 {
                     string[] split = reader.ReadLine().Split('\t');

@@ -38,7 +38,7 @@ namespace TEA
 
         public void Update(GameTime gametime)
         {
-            for (int i = 0; i < sfx.Count; i++)
+            for (int i = sfx.Count - 1; i >= 0; i--)
             {
                 if (!sfx[i].IsPlaying)
                 {
@@ -46,7 +46,7 @@ namespace TEA
                 }
             }
 
-            for (int i = 0; i < voices.Count; i++)
+            for (int i = voices.Count - 1; i >= 0; i--)
             {
                 if (!voices[i].IsPlaying)
                 {
@@ -95,7 +95,7 @@ namespace TEA
 
         public void PlaySfx(string cue_name)
         {
-            if (sfx.Count <= maxSfx)
+            if (sfx.Count < maxSfx)
             {
                 sfx.Add(sound_bank.GetCue(cue_name));
                 sfx[sfx.Count - 1].Play();

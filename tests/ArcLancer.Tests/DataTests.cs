@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using ArcLancer;
+using Microsoft.Xna.Framework;
 using SpaceAdventure;
 using Xunit;
 
@@ -68,6 +69,7 @@ namespace ArcLancer.Tests
                 game.missions.Add(new Mission(name));
             }
             Assert.Equal(30, game.missions.Count);
+            new FileStream("Data/Database/Missions.txt", FileMode.Open, FileAccess.Read, FileShare.None).Close();
             for (int i = 0; i < game.missions.Count; i++)
             {
                 game.LaunchMission(i);
@@ -125,6 +127,17 @@ namespace ArcLancer.Tests
                 Assert.True(game.sound.bgm.IsPlaying, cue);
             }
             game.sound.StopMusic();
+
+            game.sound.sfx.Clear();
+            game.sound.sfx.Add(game.sound.sound_bank.GetCue("Decision"));
+            game.sound.sfx.Add(game.sound.sound_bank.GetCue("Decision"));
+            game.sound.Update(new GameTime());
+            Assert.Empty(game.sound.sfx);
+            for (int i = 0; i < 20; i++)
+            {
+                game.sound.PlaySfx("Decision");
+            }
+            Assert.Equal(game.sound.maxSfx, game.sound.sfx.Count);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ArcLancer;
 using Microsoft.Xna.Framework;
@@ -202,6 +203,32 @@ namespace ArcLancer.Tests
             Assert.Equal(Main.CurrentDifficulty.Lancer, Main.currentDifficulty);
             Assert.Contains(game.mails, m => m.name == "Congratulations");
             Assert.True(Medal("Collector").isUnlocked);
+        }
+
+        [Fact]
+        public void ABrokenSaveIsNotLoadedAndEverySlotCanStillBeSavedOver()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ArcLancer", Main.storagePath, "SavedGames");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "system_0.tea"), "1\n1\n1\n50\nx\n");
+            File.WriteAllText(Path.Combine(folder, "system_1.tea"), "x\n");
+            Tap(Keys.Space);
+            Tap(Keys.Down);
+            Guide.SimulateTrialMode = false;
+            Tap(Keys.Enter);
+            Assert.Equal(Title.CurrentState.Loading, game.title.currentState);
+            Tap(Keys.Enter);
+            Assert.Equal(Main.CurrentState.Title, Main.currentState);
+            Assert.Equal("Fitness Test", Assert.Single(game.missions).name);
+
+            game.system.credits = 77;
+            Assert.ThrowsAny<Exception>(() => game.system.Save(2, ref game.container, game.deviceManager, game.menu, game.missions, game.ships, game.mails, game.storeShips, new List<SupportAbility>()));
+            for (int slot = 0; slot < 3; slot++)
+            {
+                game.system.Save(slot, ref game.container, game.deviceManager, game.menu, game.missions, game.ships, game.mails, game.storeShips, game.abilities);
+            }
+            game.system.LoadSaveFiles(ref game.container, game.deviceManager);
+            Assert.All(game.system.saveFiles.GetRange(0, 3), s => Assert.Equal(77, s.credits));
         }
     }
 }

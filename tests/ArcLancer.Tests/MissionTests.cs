@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using AdventureRpg;
 using ArcLancer;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -73,6 +74,37 @@ namespace ArcLancer.Tests
             Assert.True(Medal("New Talent").isUnlocked);
             game.system.LoadSaveFiles(ref game.container, game.deviceManager);
             Assert.Equal(mission.rewardCredits, game.system.saveFiles[0].credits);
+        }
+
+        [Fact]
+        public void OneFrameClearsEveryFinishedThrustAndCounterAndBouncesAnEnemyOffDebris()
+        {
+            StartNewGame(1);
+            Mission mission = LaunchFromMenu(0);
+            EnemyShip enemy = game.map.ships[0];
+            FriendlyShip ally = new FriendlyShip("Lancer Wing");
+            game.map.allyShips.Add(ally);
+            Ship[] ships = { game.player, enemy, ally };
+            foreach (Ship ship in ships)
+            {
+                ship.thrusts.Add(new Particle { isDone = true });
+                ship.thrusts.Add(new Particle { isDone = true });
+                mission.counters.Add(new Counter("5", Vector2.Zero, Color.White, Vector2.Zero, Vector3.Zero) { lifetime = 1000 });
+            }
+            enemy.pos = game.player.pos + new Vector3(0, 0, -300);
+            enemy.collision = new BoundingSphere(enemy.pos, 16);
+            enemy.currentSpeed = 2;
+            enemy.weapons.ForEach(w => w.bullets.Clear());
+            Debris junk = new Debris(10, "Rock", "Rock", enemy.pos + new Vector3(8, 0, 0), game.map.rand, 8);
+            game.map.debris.Add(junk);
+
+            Step(1);
+            foreach (Ship ship in ships)
+            {
+                Assert.DoesNotContain(ship.thrusts, p => p.isDone);
+            }
+            Assert.Empty(mission.counters);
+            Assert.NotEqual(Vector3.Zero, junk.speed);
         }
 
         [Fact]

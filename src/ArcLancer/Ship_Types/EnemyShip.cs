@@ -246,7 +246,7 @@ namespace ArcLancer
             {
                 p.Update(gametime);
             }
-            for (int i = 0; i < thrusts.Count; i++)
+            for (int i = thrusts.Count - 1; i >= 0; i--)
             {
                 if (thrusts[i].isDone)
                 {
